@@ -66,6 +66,4 @@ namespace Pelneno
     {
         ToInventory, FromInventory, ToConversion
     }
-
-    public enum TooltipOrigin { TopLeft, TopRight, BottomLeft, BottomRight }
 }

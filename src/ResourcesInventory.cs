@@ -69,7 +69,7 @@ namespace Pelneno
             inventory.Add(ResourceType.FertigationWater, new ResourceInventoryReference(startingInventory.FertigationWater));
         }
 
-        public void Add(ResourceType type, int value)
+        public void Add(ResourceType type, int value = 1)
         {
             // Types without a single value are logged and ignored. Get returns 0 for them.
             if (!type.HasSingleValue())
@@ -81,7 +81,7 @@ namespace Pelneno
             inventory[type].Add(value);
         }
 
-        public void Substruct(ResourceType type, int value)
+        public void Substruct(ResourceType type, int value = 1)
         {
             // The value is negated, so a negative argument adds to the stock. Nothing clamps the
             // result at zero.

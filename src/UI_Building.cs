@@ -197,7 +197,7 @@ namespace Pelneno
 
         private void UpdateOutputSlot()
         {
-            outputSlotIMG.sprite = slotIconsSO.GetOutputIconSprite(outputType, !fullAvailability || !building.IsFunctioning ? OutputIconState.Unavailable : OutputIconState.Normal); 
+            outputSlotIMG.sprite = slotIconsSO.GetOutputIconSprite(outputType, !fullAvailability || !building.IsFunctioning ? OutputIconState.Unavailable : OutputIconState.Available); 
             outputSlotOverlayIMG.sprite = slotIconsSO.GetOutputIconSprite(outputType, OutputIconState.Flashing); 
         }
 
