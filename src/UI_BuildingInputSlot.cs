@@ -152,11 +152,11 @@ namespace Pelneno
                 // OnReturn fires before the return animation, but OnFill fires only after the
                 // provide call finishes.
                 OnReturn?.Invoke();
-                await GameLoopManager.Instance.Inventory.ReturnInputResource(buildingInputResource);
+                await GameLoopManager.Instance.Inventory.ReturnInputResource(buildingInputResource, true);
             }
             else
             {
-                await GameLoopManager.Instance.Inventory.ProvideInputResource(buildingInputResource);
+                await GameLoopManager.Instance.Inventory.ProvideInputResource(buildingInputResource, true);
                 OnFill?.Invoke();
             }
 
@@ -271,7 +271,7 @@ namespace Pelneno
             // removed from the inventory.
             dragResourceToken.gameObject.SetActive(false);
 
-            buildingInputResource.Fill(dragResourceToken.Type);
+            buildingInputResource.Fill(dragResourceToken.Type, true);
 
             GameLoopManager.Instance.Inventory.Substract(dragResourceToken.Type, 1);
         }

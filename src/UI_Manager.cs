@@ -399,7 +399,7 @@ namespace Pelneno
 
         #region Tooltips
 
-        public async UniTask<UI_Tooltip> ShowTooltip(string content, TooltipOrigin origin, Vector2 screenPosition, bool useMasterTooltip = true, float autoHideDuration = 0)
+        public async UniTask<UI_Tooltip> ShowTooltip(string content, TooltipOrigin origin, Vector2 screenPosition, bool useMasterTooltip = false, float autoHideDuration = 0)
         {
             if (useMasterTooltip)
             {

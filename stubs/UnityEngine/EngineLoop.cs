@@ -148,9 +148,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Every active object, depth first over the roots; later is drawn on top.
+        /// Every active object, depth first over the roots; later is drawn on top. The host reads
+        /// the screen through it.
         /// </summary>
-        internal static IEnumerable<GameObject> Hierarchy() => Roots().SelectMany(r => Subtree(r, true));
+        public static IEnumerable<GameObject> Hierarchy() => Roots().SelectMany(r => Subtree(r, true));
 
         /// <summary>
         /// Awake for the components under root that are active in hierarchy and not yet awake, in
