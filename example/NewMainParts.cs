@@ -207,7 +207,7 @@ namespace Pelneno.Example
         }
 
         /// <summary>
-        /// Nothing in the game calls it; it starts hidden.
+        /// Nothing in the game calls it; it starts hidden, at alpha 0 and blocking no raycasts.
         /// </summary>
         static void TutorialBlocker(Transform canvas)
         {
@@ -221,7 +221,6 @@ namespace Pelneno.Example
                 leftBlocking = Image("Left", rt, 0, 540, 0, 1080, "tutorial_blocker").Add<LayoutElement>(),
                 canvasGroup = group
             });
-            rt.gameObject.SetActive(false);
         }
 
         static DayAndNightController DayAndNight()
@@ -247,14 +246,19 @@ namespace Pelneno.Example
             });
         }
 
+        /// <summary>
+        /// Rain, snow, and the ground whose material turns snowy.
+        /// </summary>
         static WeatherController Weather()
         {
             var root = Node("Weather");
+            var ground = new Material { name = "ground" };
+            Node("Ground").AddComponent<Renderer>().materials = new[] { ground };
             return root.transform.Add<WeatherController>(new
             {
                 rainParticleController = Node("Rain", root.transform).AddComponent<RainParticleCollisionProcess>(),
                 snowParticleController = Node("Snow", root.transform).AddComponent<SnowParticleCollisionProcess>(),
-                groundMaterial = new Material { name = "ground" }
+                groundMaterial = ground
             });
         }
 

@@ -258,6 +258,10 @@ namespace Pelneno
 
         public void GameEnded()
         {
+            // Each collected unit of happiness runs its own victory check, so only the first one
+            // ends the game and opens the end screen.
+            if (gameState == GameState.EndGame) return;
+
             gameState = GameState.EndGame;
             uiManager.ShowEndScreen();
         }
