@@ -36,7 +36,7 @@ namespace Pelneno
 
         public bool AssignResource(ResourceType resourceToAssign)
         {
-            if (resourceToAssign.HasSingleValue() || IsFull)
+            if (!resourceToAssign.HasSingleValue() || IsFull)
                 return false;
 
             // Picks the first slot whose wanted type contains the given resource. A slot may
