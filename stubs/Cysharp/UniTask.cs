@@ -156,7 +156,6 @@ namespace Cysharp.Threading.Tasks
 
         internal bool IsCompleted { get; private set; }
         internal bool Observed { get; private set; }
-        internal bool Faulted => fault != null;
 
         internal void End(object value, Exception exception = null)
         {

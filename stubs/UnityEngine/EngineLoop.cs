@@ -168,7 +168,7 @@ namespace UnityEngine
 
             foreach (var behaviour in Behaviours().Where(b => !b.awoken && awakening.Contains(b.gameObject)))
             {
-                if (Runs(behaviour) || (!behaviour.destroyed && behaviour.gameObject.activeInHierarchy))
+                if (!behaviour.destroyed && behaviour.gameObject.activeInHierarchy)
                 {
                     behaviour.awoken = true;
                     Send(behaviour, "Awake");

@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
-        public override string ToString() => name;
-
         /// <summary>
         /// Clones original's hierarchy under parent. A component original returns the matching
         /// component of the clone.
