@@ -280,7 +280,7 @@ namespace Cysharp.Threading.Tasks.CompilerServices
 {
     public struct AsyncUniTaskMethodBuilder
     {
-        UniTaskPromise promise;
+        internal UniTaskPromise promise;
         Action moveNext;
 
         public static AsyncUniTaskMethodBuilder Create() => default;
@@ -314,15 +314,17 @@ namespace Cysharp.Threading.Tasks.CompilerServices
             => AwaitOnCompleted(ref awaiter, ref stateMachine);
     }
 
+    /// <summary>
+    /// Runs as the non-generic builder does and keeps the result of a method that ends at once.
+    /// </summary>
     public struct AsyncUniTaskMethodBuilder<T>
     {
-        UniTaskPromise promise;
-        Action moveNext;
+        AsyncUniTaskMethodBuilder core;
         T result;
 
         public static AsyncUniTaskMethodBuilder<T> Create() => default;
 
-        public UniTask<T> Task => new UniTask<T>(promise, result);
+        public UniTask<T> Task => new UniTask<T>(core.promise, result);
 
         public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => stateMachine.MoveNext();
 
@@ -333,26 +335,18 @@ namespace Cysharp.Threading.Tasks.CompilerServices
         public void SetResult(T value)
         {
             result = value;
-            promise?.End(value);
+            core.promise?.End(value);
         }
 
-        public void SetException(Exception exception)
-        {
-            promise = promise ?? new UniTaskPromise();
-            promise.End(null, exception);
-        }
+        public void SetException(Exception exception) => core.SetException(exception);
 
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
-        {
-            promise = promise ?? new UniTaskPromise();
-            moveNext = moveNext ?? StateMachineBox<TStateMachine>.Box(ref stateMachine, ref moveNext);
-            awaiter.OnCompleted(moveNext);
-        }
+            => core.AwaitOnCompleted(ref awaiter, ref stateMachine);
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
-            => AwaitOnCompleted(ref awaiter, ref stateMachine);
+            => core.AwaitOnCompleted(ref awaiter, ref stateMachine);
     }
 
     /// <summary>
