@@ -40,25 +40,24 @@ namespace Pelneno.Example
                     Point(words[1], centre => EventSystem.current.Hold(centre, HoldSeconds));
                     break;
                 case "drag" when words.Length == 3:
-                    var to = Find(words[2]);
-                    if (to == null)
+                    var to = Named(words[2]);
+                    if (to != null)
                     {
-                        Console.WriteLine($"no active object named {words[2]}");
-                        break;
+                        Point(words[1], from => EventSystem.current.Drag(from, Centre(to)));
                     }
-                    Point(words[1], from => EventSystem.current.Drag(from, Centre(to)));
                     break;
                 case "wait" when words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds):
                     EngineLoop.Run(seconds);
                     break;
-                case "show" when words.Length <= 2:
-                    var root = words.Length == 2 ? Find(words[1]) : null;
-                    if (words.Length == 2 && root == null)
+                case "show" when words.Length == 1:
+                    Console.Write(Show());
+                    break;
+                case "show" when words.Length == 2:
+                    var root = Named(words[1]);
+                    if (root != null)
                     {
-                        Console.WriteLine($"no active object named {words[1]}");
-                        break;
+                        Console.Write(Show(root));
                     }
-                    Console.Write(Show(root));
                     break;
                 case "quit" when words.Length == 1:
                     return false;
@@ -82,14 +81,25 @@ namespace Pelneno.Example
 
         static void Point(string name, Action<Vector2> input)
         {
-            var target = Find(name);
-            if (target == null)
+            var target = Named(name);
+            if (target != null)
+            {
+                input(Centre(target));
+                EngineLoop.Run(SettleSeconds);
+            }
+        }
+
+        /// <summary>
+        /// Find, printing one line when no active object has that name.
+        /// </summary>
+        static GameObject Named(string name)
+        {
+            var found = Find(name);
+            if (found == null)
             {
                 Console.WriteLine($"no active object named {name}");
-                return;
             }
-            input(Centre(target));
-            EngineLoop.Run(SettleSeconds);
+            return found;
         }
 
         /// <summary>
@@ -97,7 +107,7 @@ namespace Pelneno.Example
         /// </summary>
         public static GameObject Find(string name)
         {
-            return EngineLoop.Hierarchy().FirstOrDefault(o => Path(o) == name || Path(o).EndsWith("/" + name));
+            return EngineLoop.Hierarchy().Select(o => (o, path: Path(o))).FirstOrDefault(p => p.path == name || p.path.EndsWith("/" + name)).o;
         }
 
         public static string Path(GameObject gameObject)
@@ -128,8 +138,9 @@ namespace Pelneno.Example
         public static string Show(GameObject root = null)
         {
             var lines = new List<string>();
+            var under = root == null ? null : Path(root) + "/";
 
-            foreach (var gameObject in EngineLoop.Hierarchy().Where(o => root == null || o == root || Path(o).StartsWith(Path(root) + "/")))
+            foreach (var gameObject in EngineLoop.Hierarchy().Where(o => root == null || o == root || Path(o).StartsWith(under)))
             {
                 if (!Visible(gameObject))
                 {
