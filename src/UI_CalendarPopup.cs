@@ -38,6 +38,13 @@ namespace Pelneno
             Sprite icon = settings.icon;
             string desc = settings.desc;          
 
+            // Only the Accident description is formatted, with the affected building's title in
+            // place of {0}.
+            if (eventType == EventType.Accident)
+            {
+                desc = string.Format(desc, GameLoopManager.Instance.accidentBuilding.config.title);
+            }
+
             eventIconIMG.sprite = icon;
 
             eventNameTMP.SetText(eventType.ToString());

@@ -104,6 +104,11 @@ namespace Pelneno.Tests.Jobs
             Assert.That(Commands.Find("CalendarPopup/Panel/EventResource"), Is.Null);
             Click("CalendarPopup/Panel/Close");
 
+            PlayUntil(EventType.Accident);
+            Click("HUD/CalendarInfo");
+            Assert.That(TextOf("CalendarPopup/Panel/EventDescription"), Is.EqualTo($"An accident shuts down the {Game.accidentBuilding.config.title} for this month."));
+            Click("CalendarPopup/Panel/Close");
+
             for (int round = 0; round < 12 && Game.resourceFromEvent.type == ResourceType.None; round++)
             {
                 EndRound();
