@@ -138,9 +138,9 @@ namespace Pelneno.Example
         public static string Show(GameObject root = null)
         {
             var lines = new List<string>();
-            var under = root == null ? null : Path(root) + "/";
+            var objects = root == null ? EngineLoop.Hierarchy() : root.GetComponentsInChildren<Transform>().Select(t => t.gameObject);
 
-            foreach (var gameObject in EngineLoop.Hierarchy().Where(o => root == null || o == root || Path(o).StartsWith(under)))
+            foreach (var gameObject in objects)
             {
                 if (!Visible(gameObject))
                 {

@@ -126,12 +126,11 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> Roots() => objects.Where(o => o.transform.parent == null).ToList();
 
         /// <summary>
-        /// The object and its descendants, depth first; with activeOnly, inactive branches are
-        /// left out.
+        /// The object and its descendants, depth first, inactive branches left out.
         /// </summary>
-        internal static IEnumerable<GameObject> Subtree(GameObject root, bool activeOnly)
+        internal static IEnumerable<GameObject> Subtree(GameObject root)
         {
-            if (activeOnly && !root.activeInHierarchy)
+            if (!root.activeInHierarchy)
             {
                 yield break;
             }
@@ -140,7 +139,7 @@ namespace UnityEngine
 
             foreach (var child in root.transform.children.ToList())
             {
-                foreach (var descendant in Subtree(child.gameObject, activeOnly))
+                foreach (var descendant in Subtree(child.gameObject))
                 {
                     yield return descendant;
                 }
@@ -151,7 +150,7 @@ namespace UnityEngine
         /// Every active object, depth first over the roots; later is drawn on top. The host reads
         /// the screen through it.
         /// </summary>
-        public static IEnumerable<GameObject> Hierarchy() => Roots().SelectMany(r => Subtree(r, true));
+        public static IEnumerable<GameObject> Hierarchy() => Roots().SelectMany(Subtree);
 
         /// <summary>
         /// Awake for the components under root that are active in hierarchy and not yet awake, in
@@ -164,7 +163,7 @@ namespace UnityEngine
                 return;
             }
 
-            var awakening = new HashSet<GameObject>(Subtree(root, true));
+            var awakening = new HashSet<GameObject>(Subtree(root));
 
             foreach (var behaviour in Behaviours().Where(b => !b.awoken && awakening.Contains(b.gameObject)))
             {

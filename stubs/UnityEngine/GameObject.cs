@@ -53,7 +53,7 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>()
         {
-            return activeInHierarchy ? EngineLoop.Subtree(this, true).SelectMany(g => g.components.OfType<T>()).ToArray() : new T[0];
+            return EngineLoop.Subtree(this).SelectMany(g => g.components.OfType<T>()).ToArray();
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
