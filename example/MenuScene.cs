@@ -20,7 +20,8 @@ namespace Pelneno.Example
             var label = Text("Label", canvas, 960, 420, 700, 60, "Tap Start to play");
             var start = Button("Start", canvas, 960, 560, 360, 120, "Start");
             var track = Image("LoadingTrack", canvas, 960, 300, 800, 20, "loading_track", false);
-            var loadingBar = Image("LoadingBar", track.transform, 0, 0, 800, 20, "loading_bar", false);
+            // The bar hangs from the track's left edge, so its right offset is its width.
+            var loadingBar = Image("LoadingBar", Rect("LoadingStart", track.transform, -400), 400, 0, 800, 20, "loading_bar", false);
 
             Node("Menu").transform.Add<Menu>(new
             {

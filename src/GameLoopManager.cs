@@ -327,12 +327,13 @@ namespace Pelneno
                 return;
             }
 
+            // Unsubscribes before the tooltip is shown, so the hint appears once even if the
+            // inventory changes while it is being shown.
+            inventoryManager.OnChange.RemoveListener(ShowAssignTutorialTooltip);
+
             var assignTooltip = await uiManager.ShowTooltip("<sprite=0> here to assign resources to Purification Center.", TooltipOrigin.TopRight, purificationCenter.UiBuilding.TooltipPosition);
 
             SetTooltipToListenToPositionUpdate(assignTooltip, purificationCenter.UiBuilding);
-
-            // Unsubscribes after the tooltip is shown, so the hint appears once.
-            inventoryManager.OnChange.RemoveListener(ShowAssignTutorialTooltip);
 
             UnityAction hideTooltip = () => assignTooltip.Hide(false);
             UnityAction<UI_Tooltip> removeListeners = null;

@@ -25,6 +25,8 @@ namespace Pelneno
 
         async void LoadGame()
         {
+            // A second click before the scene switches would start a second load.
+            startBtn.interactable = false;
             AudioManager.Instance.PlayResourceAdded();
             labelGO.gameObject.SetActive(false);
             await UniTask.NextFrame();
@@ -51,8 +53,8 @@ namespace Pelneno
         void UpdateLoadingBar(float progress)
         {
             float loadingWidth = loadingBarWidth * progress;
-            // Example: a width of 400 at progress 0.5 sets the right offset to -200.
-            loadingBarRT.offsetMax = new Vector2(-loadingWidth, loadingBarRT.offsetMax.y);
+            // Example: a width of 400 at progress 0.5 sets the right offset to 200.
+            loadingBarRT.offsetMax = new Vector2(loadingWidth, loadingBarRT.offsetMax.y);
         }
     }
 }

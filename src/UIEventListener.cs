@@ -37,9 +37,10 @@ public class UIEventListener : MonoBehaviour, IPointerDownHandler, IPointerUpHan
     {
         var raycastResults = new System.Collections.Generic.List<RaycastResult>();
         EventSystem.current.RaycastAll(eventData, raycastResults);
-        // RaycastAll returns hits sorted nearest first, so this picks the topmost hit that isn't
-        // this object. It is null when nothing else is under the pointer.
-        nextTarget = raycastResults.Select(r => r.gameObject).FirstOrDefault(go => go != gameObject);
+        // RaycastAll returns hits sorted nearest first, so this picks the hit just below this
+        // object, or the topmost hit when this object is no longer hit. It is null when nothing
+        // else is under the pointer.
+        nextTarget = raycastResults.Skip(raycastResults.FindIndex(r => r.gameObject == gameObject) + 1).Select(r => r.gameObject).FirstOrDefault();
     }
 
     private void PropagateEvent<T>(PointerEventData eventData, ExecuteEvents.EventFunction<T> eventFunction) where T : IEventSystemHandler

@@ -422,6 +422,12 @@ namespace Pelneno
 
             if (building.HasConvertedResources)
             {
+                // A click while the tokens still fly is ignored, so they are collected once.
+                if (isAnimating)
+                {
+                    return;
+                }
+
                 AudioManager.Instance.PlayResourceCollected();
 
                 // Started without awaiting; the click handler returns while tokens are still
@@ -466,6 +472,7 @@ namespace Pelneno
 
         public async UniTask AnimateRewardingResources()
         {
+            isAnimating = true;
             filledIconGO.gameObject.SetActive(false);
 
             var tasks = new List<UniTask>();
@@ -473,6 +480,7 @@ namespace Pelneno
             tasks.Add(StopCollectionAnimation());
 
             await UniTask.WhenAll(tasks);
+            isAnimating = false;
 
             if (setupSlotsPending)
             {
@@ -522,7 +530,7 @@ namespace Pelneno
         {
             var token = rewardResourceTokens.FirstOrDefault(t => t.gameObject.activeInHierarchy && t.Type == resourceType);
 
-            if (token == null)
+            if (token == null || isAnimating)
             {
                 return;
             }
@@ -532,7 +540,7 @@ namespace Pelneno
             var tasks = new List<UniTask>();
             tasks.Add(AnimateRewardingResource(token));
 
-            if (rewardResourceTokens.Count == 1)
+            if (rewardResourceTokens.Count(t => t.gameObject.activeInHierarchy) == 1)
             {
                 filledIconGO.gameObject.SetActive(false);
                 tasks.Add(StopCollectionAnimation());
@@ -540,9 +548,10 @@ namespace Pelneno
 
             await UniTask.WhenAll(tasks);
             token.gameObject.SetActive(false);
-            // The token is removed from the pool, so a later UpdateRewardResourceTokens creates a
-            // new one in its place.
+            // The token is removed from the pool and destroyed, so a later
+            // UpdateRewardResourceTokens creates a new one in its place.
             rewardResourceTokens.Remove(token);
+            Destroy(token.gameObject);
 
             if (setupSlotsPending)
             {

@@ -42,8 +42,8 @@ namespace Pelneno
 
             if (!button.interactable)
             {
-                // Repeated calls while still blocked add the same handler again; the single
-                // removal below may not clear every copy.
+                // Removed first, so repeated calls while still blocked keep a single copy.
+                GameLoopManager.Instance.Inventory.OnChange.RemoveListener(UpdateInteractableState);
                 GameLoopManager.Instance.Inventory.OnChange.AddListener(UpdateInteractableState);
             }
             else

@@ -69,6 +69,9 @@ namespace Pelneno
                 Hide(true);
             }
 
+            // Kills a fade-out still running from a Hide, so its completion doesn't turn raycasts
+            // off again.
+            canvasGroup.DOKill();
             canvasGroup.blocksRaycasts = true;
             Set(content);
             // Waiting two frames lets TextMeshPro and the layout resize rt, so the pivot maths
@@ -113,8 +116,8 @@ namespace Pelneno
             }
             else
             {
-                // Raycasts stay blocked until the fade-out ends, and a Show started during that
-                // window will re-enable them anyway.
+                // Raycasts stay blocked until the fade-out ends; a Show started during that window
+                // kills the fade.
                 canvasGroup.DOFade(0, fadeDuration).OnComplete(() => { canvasGroup.blocksRaycasts = false; });
             }
             // OnHide fires even for an instant hide, so handlers drop their reference when a

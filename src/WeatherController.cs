@@ -26,13 +26,14 @@ namespace Pelneno
 
         /// <summary>
         /// Delay is in milliseconds. The flag is set before the wait, so repeat calls during it are
-        /// ignored.
+        /// ignored, and a StopRain during it keeps the rain from starting.
         /// </summary>
         public async void StartRain(int delay, RainParticleCollisionProcess.intensity intensity = RainParticleCollisionProcess.intensity.Moderate)
         {
             if (isRaining) return;
             isRaining = true;
             await UniTask.Delay(delay);
+            if (!isRaining) return;
 
             rainParticleController.Intensity = intensity;
             rainParticleController.Play();
@@ -50,6 +51,7 @@ namespace Pelneno
             if (isSnowing) return;
             isSnowing = true;
             await UniTask.Delay(delay);
+            if (!isSnowing) return;
 
             snowParticleController.Intensity = intensity;
             snowParticleController.Play();

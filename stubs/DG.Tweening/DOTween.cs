@@ -2,7 +2,7 @@
 // Default ease OutQuad, OutBack with its overshoot; SetLoops(n, Yoyo) plays n legs alternating
 // direction; OnUpdate runs after each step and OnComplete after the last. A Sequence places Append
 // after the previous tween, Join beside the last and Insert at a time. A tween whose target is
-// destroyed is killed, as DOTween's safe mode does.
+// destroyed is killed, as DOTween's safe mode does; DOKill ends a target's tweens without OnComplete.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +41,8 @@ namespace DG.Tweening
         internal float Duration => LegDuration * loops;
 
         internal virtual bool TargetDestroyed => false;
+
+        internal virtual bool Targets(UnityEngine.Object obj) => false;
 
         internal abstract void Apply(float time);
 
@@ -106,6 +108,8 @@ namespace DG.Tweening
         internal override float LegDuration => duration;
 
         internal override bool TargetDestroyed => (object)target != null && target == null;
+
+        internal override bool Targets(UnityEngine.Object obj) => ReferenceEquals(target, obj);
 
         internal override void Apply(float time)
         {
@@ -214,6 +218,8 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
+        public static void DOKill(this Component target) => TweenRunner.Kill(target);
+
         public static Tween DOFade(this CanvasGroup target, float endValue, float duration)
         {
             return new ValueTween<float>(target, () => target.alpha, v => target.alpha = v, endValue, duration, DOTween.Lerp);
@@ -270,6 +276,14 @@ namespace DG.Tweening
                     tween.elapsed += deltaTime;
                     tween.Goto(Math.Min(tween.elapsed, tween.Duration));
                 }
+            }
+        }
+
+        internal static void Kill(UnityEngine.Object target)
+        {
+            foreach (var tween in running.Where(t => !t.ended && t.Targets(target)).ToList())
+            {
+                tween.End();
             }
         }
 

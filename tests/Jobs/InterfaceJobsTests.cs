@@ -80,6 +80,15 @@ namespace Pelneno.Tests.Jobs
             var moon = Get<Light>("DayAndNight/SunAndStars/Moon");
             var seen = new System.Collections.Generic.List<EventType>();
 
+            Game.WeatherController.StartRain(500);
+            Game.WeatherController.StopRain();
+            Game.WeatherController.StartSnow(500);
+            Game.WeatherController.StopSnow();
+            EngineLoop.Run(2);
+            Assert.That(rain.IsPlaying, Is.False);
+            Assert.That(snow.IsPlaying, Is.False);
+            Assert.That(ground.GetFloat("_FirstTexUVSet"), Is.Zero);
+
             for (int round = 0; round < 11; round++)
             {
                 CollectAll();
@@ -177,10 +186,13 @@ namespace Pelneno.Tests.Jobs
             Click("HUD/Inventory/Food");
             var clicks = 0;
             Get<UIEventListener>("Tooltips/MasterTooltipParent").OnPointerClickEvent.AddListener(() => clicks++);
+            var settingsClicks = 0;
+            Find("HUD/Settings").AddComponent<UIEventListener>().OnPointerClickEvent.AddListener(() => settingsClicks++);
 
             Click("HUD/Settings");
 
             Assert.That(clicks, Is.EqualTo(1));
+            Assert.That(settingsClicks, Is.EqualTo(1));
             Assert.That(Shown("MasterTooltip"), Is.False);
             Assert.That(Shown("Popups/SettingsPopup"), Is.True);
         }

@@ -31,12 +31,18 @@ namespace Pelneno.Tests.Jobs
             Assert.That(Count(ResourceType.Energy), Is.EqualTo(energy + fromGrid));
             Assert.That(Get<UI_ResourceInventory>("HUD/Inventory/Energy").HasResourcesToCollect, Is.True);
 
+            var collected = 0;
+            Get<UI_Building>("UI_Building(WasteWaterTreatmentPlant)").OnResourcesCollected.AddListener(() => collected++);
+            var sounds = Sounds.Length;
+            Tap("UI_Building(WasteWaterTreatmentPlant)");
+            EngineLoop.RunFrame();
             Click("UI_Building(WasteWaterTreatmentPlant)");
+            Assert.That(collected, Is.EqualTo(1));
+            Assert.That(Sounds.Skip(sounds), Is.EqualTo(new[] { "collect_resource" }));
             Assert.That(Count(ResourceType.Energy), Is.EqualTo(energy + fromGrid + 1));
             Assert.That(Count(ResourceType.FertigationWater), Is.EqualTo(1));
             Assert.That(Get<UI_ResourceInventory>("HUD/Inventory/Energy").HasResourcesToCollect, Is.False);
             Assert.That(Get<UI_ResourceInventory>("HUD/Inventory/FertigationWater").HasResourcesToCollect, Is.False);
-            Assert.That(Sounds.Last(), Is.EqualTo("collect_resource"));
         }
 
         [Test]

@@ -57,6 +57,12 @@ namespace Pelneno.Tests.Jobs
             }
             Assert.That(Shown("NewMonthPopup/Panel/EventResource"), Is.EqualTo(new[] { EventType.Blackout, EventType.Rain, EventType.Strike, EventType.Funding }.Contains(month)));
             Assert.That(Get<Button>("EndRound").interactable, Is.False);
+            var allocated = System.GC.GetAllocatedBytesForCurrentThread();
+            for (int change = 0; change < 20; change++)
+            {
+                Game.Inventory.OnChange.Invoke();
+            }
+            Assert.That(System.GC.GetAllocatedBytesForCurrentThread() - allocated, Is.LessThan(8_000_000));
             Assert.That(Sounds.TakeLast(2), Is.EqualTo(new[] { "end_round", "new_month" }));
 
             Click("NewMonthPopup/Panel/Close");

@@ -27,7 +27,7 @@ namespace Pelneno.Tests.Jobs
                 offsets.Add(bar.offsetMax.x);
             }
 
-            Assert.That(offsets, Has.Some.EqualTo(-width * 0.3f).Within(0.01f).And.Some.EqualTo(-width * 0.9f).Within(0.01f));
+            Assert.That(offsets, Has.Some.EqualTo(width * 0.3f).Within(0.01f).And.Some.EqualTo(width * 0.9f).Within(0.01f));
             Assert.That(SceneManager.GetActiveScene().name, Is.EqualTo("NewMain"));
             Assert.That(Sounds, Is.EqualTo(new[] { "add_resource" }));
         }
