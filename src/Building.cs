@@ -21,7 +21,7 @@ namespace Pelneno
         private BuildingInputBatch inputBatch;
         private UI_Building uiBuilding;
 
-        protected bool hasConvertedResourced;
+        protected bool hasConvertedResources;
         protected List<ResourceType> convertedResources;
         public BuildingType Type => 
             config.type;
@@ -34,7 +34,7 @@ namespace Pelneno
             get => uiBuilding;
             set => SetUiBuilding(value);
         }
-        public bool HasConvertedResources => hasConvertedResourced;
+        public bool HasConvertedResources => hasConvertedResources;
 
         /// <summary>
         /// Order matters here. The config must exist before its formulas are read, and the default
@@ -117,7 +117,7 @@ namespace Pelneno
             // formula's own list would alter the config.
             convertedResources = new List<ResourceType>(OutputResources);
             GameLoopManager.Instance.UIManager.InformInventoryForResourcesToCollect(convertedResources);
-            hasConvertedResourced = true;
+            hasConvertedResources = true;
         }
 
         public void ReturnConvertedResources(ResourceType resourceType)
@@ -133,7 +133,7 @@ namespace Pelneno
                 }
             }
             // The flag clears only once every output type has been collected.
-            hasConvertedResourced = convertedResources.Count > 0;
+            hasConvertedResources = convertedResources.Count > 0;
         }
 
         public void StartNewRound(EventType eventType)

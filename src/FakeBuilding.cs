@@ -42,7 +42,7 @@ namespace Pelneno
             }
             GameLoopManager.Instance.UIManager.InformInventoryForResourcesToCollect(convertedResources);
             UiBuilding.UpdateRewardResourceTokens(convertedResources.Distinct().ToList());
-            hasConvertedResourced = true;
+            hasConvertedResources = true;
             UiBuilding.Animator.SetBool(animatorRewardHash, true);
         }
     }

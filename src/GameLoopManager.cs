@@ -129,7 +129,7 @@ namespace Pelneno
                 throw new Exception("Buildings are not assigned.");
             }
 
-            // Stays null if no City building is assigned. CheckHappinessPenalnty reads it without
+            // Stays null if no City building is assigned. CheckHappinessPenalty reads it without
             // a null check.
             cityBuilding = buildings.FirstOrDefault(b => b.Type == BuildingType.City);
 
@@ -249,7 +249,7 @@ namespace Pelneno
 
             // Input is unblocked before the penalty check and onRoundEnd run, and the next round
             // then starts immediately.
-            CheckHappinessPenalnty();
+            CheckHappinessPenalty();
 
             onRoundEnd?.Invoke();
 
@@ -611,7 +611,7 @@ namespace Pelneno
             inventoryManager.OnChange?.Invoke();
         }
 
-        void CheckHappinessPenalnty()
+        void CheckHappinessPenalty()
         {
             // Any happiness waiting at the City resets the streak and clears the penalty display.
             if (cityBuilding.HasConvertedResources)

@@ -81,7 +81,7 @@ namespace Pelneno
             inventory[type].Add(value);
         }
 
-        public void Substruct(ResourceType type, int value = 1)
+        public void Substract(ResourceType type, int value = 1)
         {
             // The value is negated, so a negative argument adds to the stock. Nothing clamps the
             // result at zero.

@@ -65,7 +65,7 @@ namespace Pelneno
                 return;
             }
 
-            inventory.Substruct(type, value);
+            inventory.Substract(type, value);
             FireChangeEvent();
         }
 
@@ -96,7 +96,7 @@ namespace Pelneno
                         return false;
                     }
 
-                    inventoryCopy.Substruct(resourceType, 1);
+                    inventoryCopy.Substract(resourceType, 1);
                 }
                 else
                 {
@@ -110,7 +110,7 @@ namespace Pelneno
                     {
                         if (inventoryCopy.Get(value) != 0)
                         {
-                            inventoryCopy.Substruct(value, 1);
+                            inventoryCopy.Substract(value, 1);
                             valueFound = true;
                             break;
                         }
@@ -144,7 +144,7 @@ namespace Pelneno
                 {
                     if (inventoryCopy.Get(value) != 0)
                     {
-                        inventoryCopy.Substruct(value, 1);
+                        inventoryCopy.Substract(value, 1);
                         valueFound = true;
                         break;
                     }
@@ -195,7 +195,7 @@ namespace Pelneno
             {
                 if (inventory.Get(value) != 0)
                 {
-                    inventory.Substruct(value);
+                    inventory.Substract(value);
                     resourceType = value;
                     break;
                 }
