@@ -98,8 +98,7 @@ namespace Pelneno
                         StartWeatherEffect(nextEventType);
                     }
                     SetStateAt(fakePosition);
-                })
-                .OnComplete(() => {}).ToUniTask();
+                }).ToUniTask();
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Pelneno
             // A second click before the scene switches would start a second load.
             startBtn.interactable = false;
             AudioManager.Instance.PlayResourceAdded();
-            labelGO.gameObject.SetActive(false);
+            labelGO.SetActive(false);
             await UniTask.NextFrame();
 
             AsyncOperation asyncOperation = SceneManager.LoadSceneAsync("NewMain");

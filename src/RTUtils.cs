@@ -13,9 +13,9 @@ namespace Pelneno
             Vector2 localPoint;
 
             Vector2 fromPivotDerivedOffset = new Vector2(from.rect.width * from.pivot.x + from.rect.xMin, from.rect.height * from.pivot.y + from.rect.yMin);
-            Vector2 s = RectTransformUtility.WorldToScreenPoint(null, from.position);
-            s += fromPivotDerivedOffset;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(to, s, null, out localPoint);
+            Vector2 screenPoint = RectTransformUtility.WorldToScreenPoint(null, from.position);
+            screenPoint += fromPivotDerivedOffset;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(to, screenPoint, null, out localPoint);
 
             Vector2 toPivotDerivedOffset = new Vector2(to.rect.width * to.pivot.x + to.rect.xMin, to.rect.height * to.pivot.y + to.rect.yMin);
             Vector2 pos = to.anchoredPosition + localPoint - toPivotDerivedOffset;

@@ -205,7 +205,7 @@ namespace Pelneno
         {
             if (rewardResources.Count == 0)
             {
-                Debug.LogError($"UI_Builidng failed to UpdateRewardResourceTokens cause reward count is zero.");
+                Debug.LogError($"UI_Building failed to UpdateRewardResourceTokens cause reward count is zero.");
                 return;
             }
 
@@ -473,7 +473,7 @@ namespace Pelneno
         public async UniTask AnimateRewardingResources()
         {
             isAnimating = true;
-            filledIconGO.gameObject.SetActive(false);
+            filledIconGO.SetActive(false);
 
             var tasks = new List<UniTask>();
             tasks.Add(AnimateRewardingResourceTokens());
@@ -542,7 +542,7 @@ namespace Pelneno
 
             if (rewardResourceTokens.Count(t => t.gameObject.activeInHierarchy) == 1)
             {
-                filledIconGO.gameObject.SetActive(false);
+                filledIconGO.SetActive(false);
                 tasks.Add(StopCollectionAnimation());
             }
 

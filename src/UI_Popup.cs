@@ -45,7 +45,7 @@ namespace Pelneno
 
             OnBeforeShow?.Invoke(this);
 
-            canvasGroup.DOFade(1, fadeDuration).OnComplete(() => OnAfterShow?.Invoke(this)); ;
+            canvasGroup.DOFade(1, fadeDuration).OnComplete(() => OnAfterShow?.Invoke(this));
         }
 
         /// <summary>

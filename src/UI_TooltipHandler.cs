@@ -22,8 +22,7 @@ namespace Pelneno
             }
 
             // useMasterTooltip is ignored and true is always passed.
-            var cachedTooltip = await GameLoopManager.Instance.UIManager.ShowTooltip(content, origin, position, true, autoHideIn);
-            tooltip = cachedTooltip;
+            tooltip = await GameLoopManager.Instance.UIManager.ShowTooltip(content, origin, position, true, autoHideIn);
             tooltip.OnHide.AddListener(OnTooltipHidden);
         }
 

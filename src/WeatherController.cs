@@ -43,7 +43,6 @@ namespace Pelneno
         {
             isRaining = false;
             rainParticleController.Stop();
-            isRaining = false;
         }
 
         public async void StartSnow(int delay, SnowParticleCollisionProcess.intensity intensity = SnowParticleCollisionProcess.intensity.Moderate)
