@@ -244,6 +244,8 @@ namespace Pelneno
         {
             if (!uiBuilding.FullAvailability) return;
             if (!isResourceAvailable) return;
+            // A filled slot keeps the availability flag it had while empty, so it is left out here.
+            if (buildingInputResource.IsFilled) return;
             // Contains lets a slot whose type holds several values accept any one of them.
             if (!this.type.Contains(type)) return;
             

@@ -146,8 +146,10 @@ namespace Pelneno.Tests.Jobs
             Assert.That(SpriteOf("UI_Building(DesalinationPlant)/Slots/Slot1/Token"), Is.EqualTo("token_energy"));
             Assert.That(BuildingNamed("DesalinationPlant").InputBatch.EmptyResources, Is.EqualTo(new[] { ResourceType.Energy, ResourceType.Citizens }));
 
+            Do("drag HUD/Inventory/Energy UI_Building(DesalinationPlant)/Slots/Slot1");
             Do("drag HUD/Inventory/Energy UI_Building(DesalinationPlant)/Slots/Slot3");
             Assert.That(Count(ResourceType.Energy), Is.EqualTo(2));
+            Assert.That(BuildingNamed("DesalinationPlant").InputBatch.EmptyResources, Is.EqualTo(new[] { ResourceType.Energy, ResourceType.Citizens }));
 
             EventSystem.current.Drag(Commands.Centre(Find("HUD/Inventory/Food")), Commands.Centre(Find("UI_Building(Farm)/Slots/Slot1")));
             Assert.That(Commands.Find("DragToken"), Is.Null);
